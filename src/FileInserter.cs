@@ -393,7 +393,7 @@ namespace CEActFileInsertion
 
                         if (EnumHelper.GetAllValuesAndDescriptions<ZipFileFormats>().Any(p => p.Value.Equals(Path.GetExtension(file).Replace(".", ""), StringComparison.OrdinalIgnoreCase))) //Zip format
                         {
-                            List<WorkflowDocument> zipDocs = ProcessZipFile(sLocalFile, contentSettings);
+                            List<WorkflowDocument> zipDocs = ProcessZipFile(Path.Combine(storePath, fileCounter.ToString() + Path.GetExtension(sLocalFile)), contentSettings);
                             docs.AddRange(zipDocs);
                         }
                         else
