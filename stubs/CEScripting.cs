@@ -55,7 +55,7 @@ namespace CEScripting
                     name = className + i;
                 }
 
-                text = Regex.Replace(text, @"\b" + Regex.Escape(className) + @"\b", name);
+                text = Regex.Replace(text, @"\b" + Regex.Escape(className) + @"\b", name, RegexOptions.IgnoreCase);
             }
 
             documents[name] = (folder, text);

@@ -12,9 +12,10 @@ namespace CEActFileInsertion.Settings
     {
         public FileInsertionSettings()
         {
-            // Setting the type also creates the matching FileInsertionTypeObject, so a new profile
-            // always has a fixed-list object ready to edit or save.
+            // Setting the types also creates the matching FileInsertionTypeObject and DownloadTypeObject,
+            // so a new profile always has a fixed-list object and a default download object ready to edit or save.
             this.FileInsertionType = FileInsertionTypes.Fixed;
+            this.DownloadType = DownloadTypes.Default;
             this.ContentSettings = new ContentSettings() { UnsupportedContentLogic = UnsupportedContentLogics.Move, ZipFileHandling = ZipFileHandling.UnzipOriginalFileAndAdditionalFiles };
         }
 
@@ -155,9 +156,9 @@ namespace CEActFileInsertion.Settings
         {
             List<ValidateResult> result = new List<ValidateResult>();
 
-            // Only the insertion type object contributes results here; DownloadTypeObject and the
-            // scalar fields add none.
+            // The insertion and download type objects contribute results here; the scalar fields add none.
             result.AddRange(this.FileInsertionTypeObject.Validate());
+            result.AddRange(this.DownloadTypeObject.Validate());
 
 
             return result;
