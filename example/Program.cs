@@ -66,10 +66,10 @@ namespace Example
             }
 
             Scripting.ProjectId = settings.ProjectId;
-            Scripting.GetCompilationAssembly(CancellationToken.None).Wait();
 
             try
             {
+                Scripting.GetCompilationAssembly(CancellationToken.None).GetAwaiter().GetResult();
                 using (FileInserter inserter = new FileInserter(new ConsoleProgress(), 1, CancellationToken.None))
                 {
                     inserter.Execute(batch, settings, null);

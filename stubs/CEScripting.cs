@@ -72,7 +72,7 @@ namespace CEScripting
         {
             return Task.Run(() =>
             {
-                IEnumerable<SyntaxTree> trees = documents.Values.Select(p => CSharpSyntaxTree.ParseText(p.Text, cancellationToken: ct));
+                IEnumerable<SyntaxTree> trees = documents.Select(p => CSharpSyntaxTree.ParseText(p.Value.Text, path: p.Key + ".cs", cancellationToken: ct));
                 IEnumerable<MetadataReference> references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
                     .Append(typeof(FileInsertionDownloadScriptBase).Assembly.Location).Distinct().Select(p => MetadataReference.CreateFromFile(p));
 
