@@ -271,8 +271,8 @@ namespace CEActFileInsertion
                     switch (settings.DownloadType)
                     {
                         case DownloadTypes.Default:
-                            if (EnumHelper.GetAllValues<SupportedFileFormats>().Any(p => p.ToLower().Equals(Path.GetExtension(file).Replace(".", "").ToLower())) || //Valid main format
-                                EnumHelper.GetAllValuesAndDescriptions<ZipFileFormats>().Any(p => p.Value.Equals(Path.GetExtension(file).Replace(".", ""), StringComparison.OrdinalIgnoreCase))) //Zip format
+                            if (EnumHelper.GetAllValues<SupportedFileFormats>().Any(p => p.ToLower().Equals(Path.GetExtension(fileUri.LocalPath).Replace(".", "").ToLower())) || //Valid main format
+                                EnumHelper.GetAllValuesAndDescriptions<ZipFileFormats>().Any(p => p.Value.Equals(Path.GetExtension(fileUri.LocalPath).Replace(".", ""), StringComparison.OrdinalIgnoreCase))) //Zip format
                             {
                                 string localName = Path.GetFileName(fileUri.LocalPath);
 
@@ -293,7 +293,7 @@ namespace CEActFileInsertion
                                     wc.DownloadFile(file, storeFileName);
                                 }
 
-                                if (EnumHelper.GetAllValuesAndDescriptions<ZipFileFormats>().Any(p => p.Value.Equals(Path.GetExtension(file).Replace(".", ""), StringComparison.OrdinalIgnoreCase))) //Zip format
+                                if (EnumHelper.GetAllValuesAndDescriptions<ZipFileFormats>().Any(p => p.Value.Equals(Path.GetExtension(fileUri.LocalPath).Replace(".", ""), StringComparison.OrdinalIgnoreCase))) //Zip format
                                 {
                                     List<WorkflowDocument> zipDocs = ProcessZipFile(storeFileName, contentSettings);
                                     docs.AddRange(zipDocs);

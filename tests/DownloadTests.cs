@@ -52,12 +52,14 @@ public class LocalDownload : CEScriptObjects.FileInsertionDownloadScriptBase
             Assert.Equal(expectedContent, File.ReadAllText(inserted.Media[0].FileName));
         }
 
-        [Fact]
-        public void PlainDownload_InsertsTheServedFile()
+        [Theory]
+        [InlineData("report.pdf")]
+        [InlineData("report.pdf?id=7")]
+        public void PlainDownload_InsertsTheServedFile(string name)
         {
-            this.batch.Run(this.Settings(this.server.Url + "report.pdf"));
+            this.batch.Run(this.Settings(this.server.Url + name));
 
-            this.AssertInserted("doc.pdf report.pdf", "served /report.pdf");
+            this.AssertInserted("doc.pdf report.pdf", "served /" + name);
         }
 
         [Fact]
