@@ -70,7 +70,7 @@ namespace CEActFileInsertion
                                                              && p.OriginType != OriginTypes.Imported
                                                              && p.OriginType != OriginTypes.Inserted
                                                              && p.OriginType != OriginTypes.Split
-                                                             && (type.DocumentTypeName.Equals("--") || p.DocumentTypes.Any(q => q.Name.Equals(type.DocumentTypeName, StringComparison.InvariantCultureIgnoreCase)))).ToList();
+                                                             && (type.DocumentTypeName.Equals(FileInsertionTypeDuplicate.DocumentTypeNameAllType) || p.DocumentTypes.Any(q => q.Name.Equals(type.DocumentTypeName, StringComparison.InvariantCultureIgnoreCase)))).ToList();
 
                     if (type.RemoveOriginalDoc)
                     {

@@ -71,7 +71,7 @@ namespace CEActFileInsertion.Tests
 
         [Theory]
         [InlineData("invoice", true, "P other.pdf imported.pdf child_2.pdf in_1.pdf")]
-        [InlineData("--", false, "P child_2.pdf in_1.pdf other.pdf imported.pdf P child_2.pdf in_1.pdf other.pdf")]
+        [InlineData(FileInsertionTypeDuplicate.DocumentTypeNameAllType, false, "P child_2.pdf in_1.pdf other.pdf imported.pdf P child_2.pdf in_1.pdf other.pdf")]
         public void Duplicate_CopiesTheMatchingDocumentsAndMovesUnderscoredMedia(string typeName, bool removeOriginal, string expected)
         {
             TestBatch batch = new TestBatch("P", "in_1.pdf", "other.pdf", "imported.pdf");
