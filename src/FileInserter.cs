@@ -300,7 +300,7 @@ namespace CEActFileInsertion
                                 }
                                 else
                                 {
-                                    docs.Add(new WorkflowDocument(Path.GetFileName(localName), storeFileName) { OriginType = OriginTypes.Downloaded, ExtractionResults = new ExtractionResults() });
+                                    docs.Add(new WorkflowDocument(localName, storeFileName) { OriginType = OriginTypes.Downloaded, ExtractionResults = new ExtractionResults() });
                                 }
                             }
                             else
